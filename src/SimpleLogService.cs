@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.ServiceProcess;
 using System.Diagnostics;
@@ -8,6 +9,7 @@ using System.Threading;
 
 using DotNet.Common;
 using DotNet.Common.Util;
+using DotNet.Common.WinSvcInstaller;
 
 namespace SimpleWinService
 {
