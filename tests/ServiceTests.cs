@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
-using SimpleWinService;
 using Xunit;
 
 namespace SimpleWinService.Tests
@@ -34,7 +33,10 @@ namespace SimpleWinService.Tests
         public string WaitFor(string text, int seconds = 12)
         {
             for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < seconds; Thread.Sleep(100))
-                if (Log().Contains(text)) return Log();
+            {
+                string log = Log();
+                if (log.Contains(text)) return log;
+            }
             throw new System.TimeoutException("no \"" + text + "\" in log:\n" + Log());
         }
 
