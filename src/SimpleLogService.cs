@@ -45,9 +45,16 @@ namespace SimpleWinService
                 {
                     if (item.Value != null)
                     {
-                        // Abort raises ThreadAbortException in the worker; a thread still
-                        // suspended by OnPause cannot be aborted this way.
-                        item.Value.Abort(); //终止线程
+                        // Abort raises ThreadAbortException in the worker; on a thread suspended by
+                        // OnPause it throws instead, and the abort takes effect once it is resumed.
+                        try
+                        {
+                            item.Value.Abort(); //终止线程
+                        }
+                        catch (ThreadStateException)
+                        {
+                            item.Value.Resume();
+                        }
                         Logger.AppendLog(string.Format("{0}线程已经终止", item.Value.Name), LogBuilder.logDir);
                     }
                 }
